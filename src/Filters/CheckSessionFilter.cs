@@ -1,0 +1,30 @@
+using System.Web;
+using System.Web.Mvc;
+
+namespace Shopping.Filters
+{
+    public class CheckSessionFilter : ActionFilterAttribute
+    {
+        public override void OnActionExecuting(ActionExecutingContext filterContext)
+        {
+            bool blnSessionExist = true;
+            var values = HttpContext.Current.Session.Keys;
+            foreach (var key in values)
+            {
+                if (key.ToString() == "token")
+                {
+                    blnSessionExist = false;
+                }
+            }
+            if (!blnSessionExist)
+            {
+                if (HttpContext.Current.Session["token"] == null)
+                {
+                    var controller = (Shopping.Controllers.HomeController)filterContext.Controller;
+                    HttpContext.Current.Session["Msg"] = "Your session has been expired.Please login again.";
+                }
+            }
+            base.OnActionExecuting(filterContext);
+        }
+    }
+}
