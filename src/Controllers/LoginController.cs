@@ -17,6 +17,14 @@ namespace Shopping.Controllers
         private string ApplicationURL = System.Configuration.ConfigurationManager.AppSettings["ApplicationUrl"];
 
         // GET: Login
+        public ActionResult Index()
+        {
+            if (!string.IsNullOrEmpty(Request["ct"]))
+                return RedirectToAction("Index", "Home", new { ct = Request["ct"] });
+            HandleSSORedirection();
+            return new EmptyResult();
+        }
+
         public ActionResult Logout()
         {
             try

@@ -649,11 +649,10 @@ namespace Shopping.Controllers
                     var customerId = customer.MasterCustomerId;
                     new HomeController().GetProducts(null);
                     var Products = new HomeController().Cache.Get("products");
-                    string value = Products.ToString();
                     JavaScriptSerializer jss = new JavaScriptSerializer();
                     jss.MaxJsonLength = Int32.MaxValue;
                     jss.RecursionLimit = 100;
-                    List<Product> productDetails = (List<Product>)jss.Deserialize(value, typeof(List<Product>));
+                    List<Product> productDetails = Products as List<Product>;
                     var orders = new OrderProvider().GetOrderHistroy(customerId, pageno, pagesize);
                     foreach (var order in orders)
                     {
@@ -700,11 +699,10 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        string value = Products.ToString();
                         JavaScriptSerializer jss = new JavaScriptSerializer();
                         jss.MaxJsonLength = Int32.MaxValue;
                         jss.RecursionLimit = 100;
-                        List<Product> productDetails = (List<Product>)jss.Deserialize(value, typeof(List<Product>));
+                        List<Product> productDetails = Products as List<Product>;
                         var orders = new OrderProvider().GetSearchedOrderHistroy(searchWord, searchType, customerId, pageno, pagesize);
                         foreach (var order in orders)
                         {
@@ -747,11 +745,10 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        string value = Products.ToString();
                         JavaScriptSerializer jss = new JavaScriptSerializer();
                         jss.MaxJsonLength = Int32.MaxValue;
                         jss.RecursionLimit = 100;
-                        List<Product> productDetails = (List<Product>)jss.Deserialize(value, typeof(List<Product>));
+                        List<Product> productDetails = Products as List<Product>;
                         var orders = new OrderProvider().GetSearchedOrderHistroyByDates(startDate, endDate, customerId, pageno, pagesize);
                         foreach (var order in orders)
                         {
@@ -796,11 +793,10 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        string value = Products.ToString();
                         JavaScriptSerializer jss = new JavaScriptSerializer();
                         jss.MaxJsonLength = Int32.MaxValue;
                         jss.RecursionLimit = 100;
-                        List<Product> productDetails = (List<Product>)jss.Deserialize(value, typeof(List<Product>));
+                        List<Product> productDetails = Products as List<Product>;
                         var orders = new OrderProvider().GetOrderReOrder(ordernumber, "OrderNo", customerId, pageno, pagesize);
 
                         foreach (var order in orders)
@@ -846,6 +842,11 @@ namespace Shopping.Controllers
                                     {
                                         notFoundProductsCount++;
                                     }
+                                }
+                                foreach (CartItem item in cartItems)
+                                {
+                                    if (new OrderProvider().AddItemToCart(productDetails.First(x => x.ProductId == item.ProductId), item.shipviacode, item.Quantity).IsAdded)
+                                        successCount++;
                                 }
                             }
                             if (notFoundProductsCount > 0 && notFoundProductsCount == order.Products.Count())
@@ -902,11 +903,10 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        string value = Products.ToString();
                         JavaScriptSerializer jss = new JavaScriptSerializer();
                         jss.MaxJsonLength = Int32.MaxValue;
                         jss.RecursionLimit = 100;
-                        List<Product> productDetails = (List<Product>)jss.Deserialize(value, typeof(List<Product>));
+                        List<Product> productDetails = Products as List<Product>;
                         var order = new OrderProvider().GetOrderSummary(ordernumber, orderdate, customerId);
                         if (order != null)
                         {
@@ -950,11 +950,10 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        string value = Products.ToString();
                         JavaScriptSerializer jss = new JavaScriptSerializer();
                         jss.MaxJsonLength = Int32.MaxValue;
                         jss.RecursionLimit = 100;
-                        List<Product> productDetails = (List<Product>)jss.Deserialize(value, typeof(List<Product>));
+                        List<Product> productDetails = Products as List<Product>;
                         var orderedECDFiles = new OrderProvider().GetOrderedECDFileLinks(customerId);
                         if (orderedECDFiles != null)
                         {

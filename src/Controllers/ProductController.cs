@@ -154,7 +154,7 @@ namespace Shopping.Controllers
                     long ParentProduct = bal.GetParentProduct(ProductId);
                     if (ParentProduct > 0)
                     {
-                        return RedirectToAction("viewproduct", new { Id = ParentProduct, categoryId = ProductId });
+                        return RedirectToRoute("ViewProductId", new { action = "viewproduct", Id = ParentProduct, categoryId = ProductId });
                     }
                 }
             }
@@ -180,7 +180,7 @@ namespace Shopping.Controllers
         {
             try
             {
-                Session["AddToCart"] = null;
+                Session["AddToCartProducts"] = null;
                 if (ControllerContext.HttpContext.Request.Cookies.AllKeys.Contains("AID"))
                 {
                     Session["ShoppingGUID"] = ControllerContext.HttpContext.Request.Cookies["AID"].Value;
@@ -288,7 +288,7 @@ namespace Shopping.Controllers
                                 return Json("Unable to Add Item. Please try again !", JsonRequestBehavior.AllowGet);
                             }
                         }
-                        Session["AddToCart"] = cartItems;
+                        Session["AddToCartProducts"] = cartItems;
                     }
                     catch (Exception ex)
                     {
