@@ -45,7 +45,7 @@ SQL
 
 wait_for() {
     for _ in $(seq "$2"); do
-        curl -s -o /dev/null "$1" && return 0
+        curl -sf -o /dev/null "$1" && return 0
         sleep 1
     done
     echo "not answering: $1" >&2
@@ -58,9 +58,8 @@ start() {
     build
     database
     stop_site
-    (cd "$RUN/ams" && nohup dotnet AmsServer.dll --urls http://127.0.0.1:5055 >"$RUN/ams.log" 2>&1 & echo $! >"$RUN/ams.pid")
+    (cd "$RUN/ams" && nohup dotnet AmsServer.dll --urls http://127.0.0.1:5055 >"$RUN/ams.log" 2>&1 &)
     nohup fastcgi-mono-server4 /applications=/:"$ROOT/src/" /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
-    echo $! >"$RUN/fastcgi.pid"
     sed "s#@RUN@#$RUN#g; s#@ROOT@#$ROOT#g" nginx.conf >"$RUN/nginx.conf"
     nginx -c "$RUN/nginx.conf"
     wait_for http://127.0.0.1:5055/data/shipvia 60
@@ -71,12 +70,13 @@ start() {
 
 stop_site() {
     [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
-    for name in fastcgi ams; do
-        [ -f "$RUN/$name.pid" ] && kill "$(cat "$RUN/$name.pid")" 2>/dev/null || true
-        rm -f "$RUN/$name.pid"
+    rm -f "$RUN/ams.pid" "$RUN/fastcgi.pid"
+    pkill -f "AmsServer.dll --urls http://127.0.0.1:5055" 2>/dev/null || true
+    pkill -f "fastcgi-mono-server4.exe /applications=/:$ROOT/src/" 2>/dev/null || true
+    for _ in $(seq 30); do
+        ss -ltn | grep -qE "127.0.0.1:(5055|9000|8080) " || return 0
+        sleep 1
     done
-    pkill -f "fastcgi-mono-server4.*$ROOT/src" 2>/dev/null || true
-    sleep 1
 }
 
 case "${1:-start}" in
