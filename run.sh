@@ -85,7 +85,10 @@ case "${1:-start}" in
     test)
         start
         status=0
-        dotnet test tests/Shopping.Tests.csproj -nologo || status=$?
+        dotnet test tests/Shopping.Tests.csproj -nologo --filter "FullyQualifiedName!~FreshStart" || status=$?
+        # the filter test needs a product cache that no listing has filled yet
+        start
+        dotnet test tests/Shopping.Tests.csproj -nologo --no-build --filter "FullyQualifiedName~FreshStart" || status=$?
         stop_site
         exit $status ;;
     *) echo "usage: $0 start|stop|test" >&2; exit 2 ;;

@@ -27,6 +27,19 @@ public static class Site
         }));
     }
 
+    /// <summary>The ct that the sign-in page sends back for the customer, following no redirect of the shop's.</summary>
+    public static async Task<string> Ct(string user)
+    {
+        var client = Visitor(followRedirects: false);
+        var loginPage = await client.GetStringAsync((await client.GetAsync("Login/Index")).Headers.Location);
+        string Field(string name) => Regex.Match(loginPage, "name=\"" + name + "\" value=\"([^\"]*)\"").Groups[1].Value;
+        var back = await client.PostAsync("http://127.0.0.1:5055/sso/login", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["vi"] = Field("vi"), ["vt"] = Field("vt"), ["username"] = user, ["password"] = user + "-pass"
+        }));
+        return Regex.Match(back.Headers.Location.Query, "ct=([0-9a-f]+)").Groups[1].Value;
+    }
+
     public static async Task<HttpClient> Customer(string user = "ann", string password = null)
     {
         var client = Visitor();

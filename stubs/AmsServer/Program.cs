@@ -75,10 +75,13 @@ app.MapPost("/data/customers/{id}/addresses", (string id, AddressInput input) =>
     Address address;
     if (input.CustomerAddressId == null)
     {
-        address = JsonSerializer.Deserialize<Address>(JsonSerializer.Serialize(input, jsonOptions), jsonOptions);
-        address.CustomerAddressId = data.Customers.SelectMany(c => c.Addresses).Select(a => a.CustomerAddressId).DefaultIfEmpty(0).Max() + 1;
-        address.AddressTypeCodeString = input.AddressTypeCode;
-        address.BillToFlag = address.ShipToFlag = false;
+        address = new Address
+        {
+            CustomerAddressId = data.Customers.SelectMany(c => c.Addresses).Select(a => a.CustomerAddressId).DefaultIfEmpty(0).Max() + 1,
+            Address1 = input.Address1, Address2 = input.Address2, City = input.City, State = input.State, CountryCode = input.CountryCode,
+            County = input.County, PostalCode = input.PostalCode, AddressTypeCodeString = input.AddressTypeCode, AddressStatusCode = input.AddressStatusCode,
+            AddressLabel = input.AddressLabel, CompanyName = input.CompanyName, FormattedAddress = input.FormattedAddress, LabelName = input.LabelName
+        };
         customer.Addresses.Add(address);
     }
     else
