@@ -2,6 +2,8 @@ using System.Net;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Shopping.Tests;
 
 /// <summary>HTTP access to the running site (./run.sh start) as a new visitor or a signed-in customer.</summary>
@@ -56,6 +58,15 @@ public static class Site
     {
         var response = await client.PostAsync(url, new FormUrlEncodedContent(form));
         return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+    }
+
+    public static Task<JsonElement> Checkout(this HttpClient client, long addressId, string card)
+    {
+        return client.PostJson("Order/CreateOrderNew", new Dictionary<string, string>
+        {
+            ["ValidationResponses"] = "[]", ["TotalTax"] = "1.50", ["TotalShipping"] = "8", ["shipViaCode"] = "UPS-G",
+            ["BillingAddId"] = addressId.ToString(), ["ShippingAddId"] = addressId.ToString(), [card.StartsWith("{") ? "CreditCardInfo" : "CcId"] = card
+        });
     }
 
     public static Task<JsonElement> AddToCart(this HttpClient client, string itemsJson)
