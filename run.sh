@@ -74,9 +74,13 @@ stop_site() {
     pkill -f "AmsServer.dll --urls http://127.0.0.1:5055" 2>/dev/null || true
     pkill -f "fastcgi-mono-server4.exe /applications=/:$ROOT/src/" 2>/dev/null || true
     for _ in $(seq 30); do
-        ss -ltn | grep -qE "127.0.0.1:(5055|9000|8080) " || return 0
+        port_open 5055 || port_open 9000 || port_open 8080 || return 0
         sleep 1
     done
+}
+
+port_open() {
+    (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null
 }
 
 case "${1:-start}" in
@@ -85,11 +89,13 @@ case "${1:-start}" in
     test)
         start
         status=0
-        dotnet test tests/Shopping.Tests.csproj -nologo --filter "FullyQualifiedName!~FreshStart" || status=$?
+        dotnet test tests/Shopping.Tests.csproj -nologo --filter "FullyQualifiedName!~FreshStart" 2>&1 | tee "$RUN/test.log" || status=1
         # the filter test needs a product cache that no listing has filled yet
         start
-        dotnet test tests/Shopping.Tests.csproj -nologo --no-build --filter "FullyQualifiedName~FreshStart" || status=$?
+        dotnet test tests/Shopping.Tests.csproj -nologo --no-build --filter "FullyQualifiedName~FreshStart" 2>&1 | tee -a "$RUN/test.log" || status=1
         stop_site
+        count() { grep -oE "$1: +[0-9]+" "$RUN/test.log" | awk '{s += $2} END {print s + 0}'; }
+        echo "$(count Passed) passed, $(count Failed) failed"
         exit $status ;;
     *) echo "usage: $0 start|stop|test" >&2; exit 2 ;;
 esac
