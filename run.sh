@@ -4,7 +4,7 @@
 #                    association-server stand-in (stubs/AmsServer, port 5055), fastcgi-mono-server4
 #                    (port 9000) and nginx on http://127.0.0.1:8080/
 #   ./run.sh test    start, run the tests in tests/, stop
-#   ./run.sh stop    stops what start started (PostgreSQL stays up)
+#   ./run.sh stop    stops what start started
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$(pwd)
@@ -32,8 +32,12 @@ database() {
     local version
     version=$(ls /usr/lib/postgresql | sort -n | tail -1)
     [ -d "/etc/postgresql/$version/main" ] || pg_createcluster "$version" main
-    pg_ctlcluster "$version" main start 2>/dev/null || true
+    if ! pg_ctlcluster "$version" main status >/dev/null 2>&1; then
+        pg_ctlcluster "$version" main start
+        echo "$version" >"$RUN/postgresql-started"
+    fi
     for _ in $(seq 30); do pg_isready -q -h 127.0.0.1 && break; sleep 1; done
+    export PGOPTIONS="-c client_min_messages=warning"
     su postgres -c "psql -q -v ON_ERROR_STOP=1" <<'SQL'
 SELECT 'CREATE ROLE shop LOGIN PASSWORD ''shop''' WHERE NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'shop')\gexec
 SELECT 'CREATE DATABASE shop OWNER shop' WHERE NOT EXISTS (SELECT 1 FROM pg_database WHERE datname = 'shop')\gexec
@@ -79,13 +83,21 @@ stop_site() {
     done
 }
 
+stop_all() {
+    stop_site
+    if [ -f "$RUN/postgresql-started" ]; then
+        pg_ctlcluster "$(cat "$RUN/postgresql-started")" main stop || true
+        rm -f "$RUN/postgresql-started"
+    fi
+}
+
 port_open() {
     (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null
 }
 
 case "${1:-start}" in
     start) start ;;
-    stop) stop_site ;;
+    stop) stop_all ;;
     test)
         start
         status=0
@@ -93,7 +105,7 @@ case "${1:-start}" in
         # the filter test needs a product cache that no listing has filled yet
         start
         dotnet test tests/Shopping.Tests.csproj -nologo --no-build --filter "FullyQualifiedName~FreshStart" 2>&1 | tee -a "$RUN/test.log" || status=1
-        stop_site
+        stop_all
         count() { grep -oE "$1: +[0-9]+" "$RUN/test.log" | awk '{s += $2} END {print s + 0}'; }
         echo "$(count Passed) passed, $(count Failed) failed"
         exit $status ;;
