@@ -136,7 +136,6 @@ namespace App.BO
     public class OrderedFile
     {
         public long ProductId { get; set; }
-        public string ProductName { get; set; }
         public string ProductImage { get; set; }
         public long FileId { get; set; }
         public string FileName { get; set; }
