@@ -12,6 +12,7 @@ public class PlacedOrders
     public PlacedOrders()
     {
         Client = Site.Customer("erin").GetAwaiter().GetResult();
+        Client.Json("Home/GetProducts").GetAwaiter().GetResult();  // the listing's cache, whose stock orders lower
         Discontinued = Place("[{\"ProductId\":1009,\"Quantity\":1,\"From\":\"add\"},{\"ProductId\":1002,\"Quantity\":1,\"From\":\"add\"}]");
         ShortStock = Place("[{\"ProductId\":1008,\"Quantity\":2,\"From\":\"add\"}]");
         Digital = Place("[{\"ProductId\":1001,\"Quantity\":1,\"From\":\"add\"},{\"ProductId\":1005,\"Quantity\":1,\"From\":\"add\"}]");
