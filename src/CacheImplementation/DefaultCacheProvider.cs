@@ -22,11 +22,6 @@ namespace CacheImplementation
         /// <param name="cacheTime">minutes</param>
         public void Set(string key, object data, int cacheTime)
         {
-            if (data == null)
-            {
-                Cache.Remove(key);
-                return;
-            }
             Cache.Set(key, data, new CacheItemPolicy { AbsoluteExpiration = DateTime.Now.AddMinutes(cacheTime) });
         }
     }

@@ -128,8 +128,8 @@ app.MapPost("/data/carts/{owner}/items", (string owner, CartLine line) => Locked
 }));
 app.MapPost("/data/carts/{owner}/remove", (string owner, CartLine line) => Locked(() =>
 {
-    int removed = store.CartLines.RemoveAll(x => x.Owner == owner && x.ProductID == line.ProductID);
-    return Results.Json(new { IsAdded = false, WebShoppingCartItemId = 0, Removed = removed }, jsonOptions);
+    store.CartLines.RemoveAll(x => x.Owner == owner && x.ProductID == line.ProductID);
+    return Results.Json(new { IsAdded = false, WebShoppingCartItemId = 0 }, jsonOptions);
 }));
 app.MapPost("/data/carts/lines/remove", (List<long> ids) => Locked(() =>
     Results.Json(store.CartLines.RemoveAll(x => ids.Contains(x.WebCartItemId)) > 0, jsonOptions)));
