@@ -93,12 +93,14 @@ public class CartTests
 
         int stock1002 = await CachedStock(client, 1002), stock1004 = await CachedStock(client, 1004);
         await client.AddToCart("[{\"ProductId\":1002,\"Quantity\":2,\"From\":\"add\"},{\"ProductId\":1004,\"Quantity\":1,\"From\":\"add\"}]");
+        await client.Json("Order/ApplyCouponforOrder?Coupon=SAVE10&actionstring=apply");
         await client.Json("Order/GetTax?ShippingId=UPS-G");
         var placed = await client.Checkout(13, "4242");
         Assert.True(placed.GetProperty("Success").GetBoolean());
         var lines = placed.GetProperty("Resource").GetProperty("Products").EnumerateArray().ToList();
         Assert.Equal(new[] { 40m, 120m }, lines.Select(l => l.GetProperty("UnitPrice").GetDecimal()));
-        Assert.Equal(209.5m, placed.GetProperty("Resource").GetProperty("Total").GetDecimal());
+        Assert.Equal(20m, placed.GetProperty("Resource").GetProperty("Discount").GetDecimal());
+        Assert.Equal(189.5m, placed.GetProperty("Resource").GetProperty("Total").GetDecimal());
         Assert.Empty(await Lines(client));
         Assert.Equal(stock1002 - 2, await CachedStock(client, 1002));
         Assert.Equal(stock1004 - 1, await CachedStock(client, 1004));

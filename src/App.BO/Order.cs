@@ -112,6 +112,7 @@ namespace App.BO
         public string OrderNumber { get; set; }
         public DateTime OrderDate { get; set; }
         public decimal SubTotal { get; set; }
+        public decimal Discount { get; set; }
         public decimal TotalTax { get; set; }
         public decimal TotalShipping { get; set; }
         public decimal Total { get; set; }

@@ -179,7 +179,8 @@ app.MapPost("/data/orders", (OrderInput input) => Locked(() =>
         });
     }
     order.SubTotal = order.Products.Sum(p => p.UnitPrice * p.Quantity);
-    order.Total = order.SubTotal + order.TotalTax + order.TotalShipping;
+    order.Discount = store.Totals(owner, null, null, null).Discount;
+    order.Total = order.SubTotal - order.Discount + order.TotalTax + order.TotalShipping;
     store.Orders.Add(order);
     store.CartLines.RemoveAll(x => x.Owner == owner);
     store.AppliedCoupons.Remove(owner);
@@ -376,7 +377,7 @@ class OrderSummary
 {
     [System.Text.Json.Serialization.JsonIgnore] public string CustomerId { get; set; }
     public string OrderNumber { get; set; } public DateTime OrderDate { get; set; }
-    public decimal SubTotal { get; set; } public decimal TotalTax { get; set; } public decimal TotalShipping { get; set; } public decimal Total { get; set; }
+    public decimal SubTotal { get; set; } public decimal Discount { get; set; } public decimal TotalTax { get; set; } public decimal TotalShipping { get; set; } public decimal Total { get; set; }
     public string PaidWith { get; set; }
     public List<OrderLine> Products { get; set; } = new();
 }
