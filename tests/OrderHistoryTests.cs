@@ -43,6 +43,7 @@ public class OrderHistoryTests : IClassFixture<PlacedOrders>
     {
         var history = await Client.Json("Order/GetOrderHistory?pageno=1&pagesize=10");
         Assert.Equal(new[] { orders.Digital, orders.ShortStock, orders.Discontinued }, Numbers(history));
+        Assert.All(history.EnumerateArray().SelectMany(o => o.GetProperty("Products").EnumerateArray()), p => Assert.False(string.IsNullOrEmpty(p.GetProperty("ProductName").GetString())));
         var leaflet = history[2].GetProperty("Products").EnumerateArray().First(p => p.GetProperty("ProductID").GetInt64() == 1009);
         Assert.True(leaflet.GetProperty("Discontinued").GetBoolean());
         Assert.Equal("/Content/images/1009.jpg", leaflet.GetProperty("ProductImage").GetString());

@@ -132,7 +132,7 @@ namespace App.BAL.Providers
 
         private static List<OrderSummary> GetOrders(string customerId, string query)
         {
-            return AmsService.Get<List<OrderSummary>>("customers/" + AmsService.Escape(customerId) + "/orders?" + query);
+            return AmsService.Get<List<OrderSummary>>("customers/" + AmsService.Escape(customerId) + "/orders?" + query).Select(WithProducts).ToList();
         }
 
         public List<OrderSummary> GetOrderHistroy(string customerId, int pageno, int pagesize)
