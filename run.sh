@@ -63,7 +63,9 @@ start() {
     database
     stop_site
     nohup dotnet "$RUN/ams/AmsServer.dll" --urls http://127.0.0.1:5055 >"$RUN/ams.log" 2>&1 </dev/null &
+    echo $! >"$RUN/ams.pid"
     nohup fastcgi-mono-server4 /applications=/:"$ROOT/src/" /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 </dev/null &
+    echo $! >"$RUN/fastcgi.pid"
     sed "s#@RUN@#$RUN#g; s#@ROOT@#$ROOT#g" nginx.conf >"$RUN/nginx.conf"
     nginx -c "$RUN/nginx.conf" >"$RUN/nginx-start.log" 2>&1 </dev/null || { cat "$RUN/nginx-start.log" >&2; exit 1; }
     wait_for http://127.0.0.1:5055/data/shipvia 60
@@ -74,9 +76,10 @@ start() {
 
 stop_site() {
     [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
-    rm -f "$RUN/ams.pid" "$RUN/fastcgi.pid"
-    pkill -f "ams/AmsServer.dll --urls http://127.0.0.1:5055" 2>/dev/null || true
-    pkill -f "fastcgi-mono-server4.exe /applications=/:$ROOT/src/" 2>/dev/null || true
+    for name in ams fastcgi; do
+        [ -f "$RUN/$name.pid" ] && kill "$(cat "$RUN/$name.pid")" 2>/dev/null || true
+        rm -f "$RUN/$name.pid"
+    done
     for _ in $(seq 30); do
         port_open 5055 || port_open 9000 || port_open 8080 || return 0
         sleep 1
