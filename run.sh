@@ -104,10 +104,7 @@ case "${1:-start}" in
     test)
         start
         status=0
-        dotnet test tests/Shopping.Tests.csproj -nologo --filter "FullyQualifiedName!~FreshStart" 2>&1 | tee "$RUN/test.log" || status=1
-        # the filter test needs a product cache that no listing has filled yet
-        start
-        dotnet test tests/Shopping.Tests.csproj -nologo --no-build --filter "FullyQualifiedName~FreshStart" 2>&1 | tee -a "$RUN/test.log" || status=1
+        dotnet test tests/Shopping.Tests.csproj -nologo 2>&1 | tee "$RUN/test.log" || status=1
         stop_all
         count() { grep -oE "$1: +[0-9]+" "$RUN/test.log" | awk '{s += $2} END {print s + 0}'; }
         echo "$(count Passed) passed, $(count Failed) failed"

@@ -20,12 +20,12 @@ public class CartTests
     {
         var client = Site.Visitor();
         await client.GetAsync("Listing");
-        Assert.Equal("ADDED_SUCCESSFULLY", (await client.AddToCart("[{\"ProductId\":1001,\"Quantity\":2,\"From\":\"add\"},{\"ProductId\":1003,\"Quantity\":1,\"From\":\"add\"}]")).GetString());
-        Assert.Equal(new[] { (1001L, 2), (1003L, 1) }, (await Lines(client)).OrderBy(l => l.Id));
+        Assert.Equal("ADDED_SUCCESSFULLY", (await client.AddToCart("[{\"ProductId\":1001,\"Quantity\":2,\"From\":\"add\"},{\"ProductId\":1008,\"Quantity\":1,\"From\":\"add\"}]")).GetString());
+        Assert.Equal(new[] { (1001L, 2), (1008L, 1) }, (await Lines(client)).OrderBy(l => l.Id));
         Assert.Equal("PRODUCTMEMBER_ONLY", (await client.AddToCart("[{\"ProductId\":1006,\"Quantity\":1,\"From\":\"add\"}]")).GetString());
         Assert.Equal("OUTOF_QUANTITY", (await client.AddToCart("[{\"ProductId\":1008,\"Quantity\":4,\"From\":\"add\"}]")).GetString());
         Assert.Equal("NO_DATA_FOUND", (await client.AddToCart("")).GetString());
-        Assert.Equal(2, (await Lines(client)).Count);
+        Assert.Equal(new[] { (1001L, 2), (1008L, 1) }, (await Lines(client)).OrderBy(l => l.Id));
     }
 
     [Fact]
@@ -68,7 +68,9 @@ public class CartTests
     public async Task TaxShippingAndCouponsOfTheCart()
     {
         var client = await Site.Customer("dave");  // not a member, ships to CA (7.25%)
-        await client.AddToCart("[{\"ProductId\":1003,\"Quantity\":2,\"From\":\"add\"},{\"ProductId\":1001,\"Quantity\":1,\"From\":\"add\"}]");
+        await client.AddToCart("[{\"ProductId\":1003,\"Quantity\":2,\"From\":\"add\",\"shipviacode\":\"UPS-2\"},{\"ProductId\":1001,\"Quantity\":1,\"From\":\"add\"}]");
+        var standInCart = await client.Json("http://127.0.0.1:5055/data/carts/000500");
+        Assert.All(standInCart.EnumerateArray(), l => Assert.Equal("UPS-2", l.GetProperty("shipViaCode").GetString()));
         var tax = await client.Json("Order/GetTax?ShippingId=UPS-2");
         Assert.Equal(145m, tax.GetProperty("SubTotal").GetDecimal());
         Assert.Equal(18m, tax.GetProperty("Shipping").GetDecimal());
@@ -104,6 +106,8 @@ public class CartTests
         Assert.Empty(await Lines(client));
         Assert.Equal(stock1002 - 2, await CachedStock(client, 1002));
         Assert.Equal(stock1004 - 1, await CachedStock(client, 1004));
+        await client.GetAsync("Home/UpdateProductQuantities?Products[0].ProductID=1002&Products[0].Quantity=1");
+        Assert.Equal(stock1002 - 2, await CachedStock(client, 1002));
         var details = await client.Json("Order/GetOrderdeatils");
         Assert.Equal(placed.GetProperty("Resource").GetProperty("OrderNumber").GetString(), details.GetProperty("OrderNumber").GetString());
 

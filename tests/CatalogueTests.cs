@@ -19,6 +19,16 @@ public class CatalogueTests
     }
 
     [Fact]
+    public async Task ListingAppliesTheSelectedFiltersInTheDatabaseEachTime()
+    {
+        var client = Site.Visitor();
+        int all = (await client.Json("Home/GetProducts")).GetArrayLength();
+        var products = await client.Json("Home/GetProducts?SelectedItems=" + Uri.EscapeDataString("category:1,2,x$format:1$Search:HEART brochure"));
+        Assert.Equal(new long[] { 1001 }, products.EnumerateArray().Select(p => p.GetProperty("ProductId").GetInt64()));
+        Assert.Equal(all, (await client.Json("Home/GetProducts")).GetArrayLength());
+    }
+
+    [Fact]
     public async Task ListingHoldsTheConfiguredSubsystemsWithoutSubProducts()
     {
         var ids = Products(await Site.Visitor().Json("Home/GetProducts")).Select(p => p.GetProperty("ProductId").GetInt64()).ToList();
@@ -102,17 +112,24 @@ public class CatalogueTests
     [Fact]
     public async Task WishListIsOneListOfTheCustomersProducts()
     {
-        var client = Site.Visitor();
-        var form = new Dictionary<string, string> { ["ProductId"] = "1003", ["CustomerID"] = "wish-1", ["From"] = "1" };
+        var client = await Site.Customer("erin");
+        var form = new Dictionary<string, string> { ["ProductId"] = "1003", ["CustomerID"] = "000600", ["From"] = "1" };
         Assert.Equal("ADDED_SUCCESSFULLY", (await client.PostJson("Product/SaveWishList", form)).GetString());
         Assert.Equal("ALREADY_EXISTS", (await client.PostJson("Product/SaveWishList", form)).GetString());
         form["ProductId"] = "1004";
         await client.PostJson("Product/SaveWishList", form);
-        var wish = Products(await client.Json("Product/GetWishListItems?CustomerID=wish-1")).Select(p => p.GetProperty("ProductId").GetInt64());
-        var favourites = Products(await client.Json("Product/GetFavouriteItems?masterid=wish-1")).Select(p => p.GetProperty("ProductId").GetInt64());
+        var wish = Products(await client.Json("Product/GetWishListItems?CustomerID=000600")).Select(p => p.GetProperty("ProductId").GetInt64());
+        var favourites = Products(await client.Json("Product/GetFavouriteItems?masterid=000600")).Select(p => p.GetProperty("ProductId").GetInt64());
         Assert.Equal(new long[] { 1004, 1003 }, wish);
         Assert.Equal(wish, favourites);
-        Assert.Equal("NOT_FOUND", (await client.Json("Product/RemoveFavouriteItem?productid=1003")).GetString());
+        Assert.Equal("NOT_FOUND", (await client.Json("Product/RemoveFavouriteItem?productid=1005")).GetString());
+
+        var visitor = Site.Visitor();
+        Assert.Equal("SESSION_NULL", (await visitor.PostJson("Product/SaveWishList", form)).GetString());
+        Assert.Equal("SESSION_NULL", (await visitor.Json("Product/GetWishListItems?CustomerID=000600")).GetString());
+        form["CustomerID"] = "000200";
+        Assert.Equal("SESSION_NULL", (await client.PostJson("Product/SaveWishList", form)).GetString());
+        Assert.Equal("SESSION_NULL", (await client.Json("Product/GetFavouriteItems?masterid=000200")).GetString());
     }
 
     [Fact]

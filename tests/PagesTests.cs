@@ -70,13 +70,14 @@ public class PagesTests
         var client = Site.Visitor();
         var form = new MultipartFormDataContent();
         var file = new ByteArrayContent("hello"u8.ToArray());
-        file.Headers.ContentType = new MediaTypeHeaderValue("text/plain");
-        form.Add(file, "MyImages", "note.txt");
-        string path = (await (await client.PostAsync("Product/UploadFile", form)).Content.ReadAsStringAsync()).Trim('"');
-        Assert.EndsWith(".txt", path);
-        Assert.DoesNotContain("note", path);
-        Assert.Contains("/Upload/", path);
-        Assert.Equal("hello", File.ReadAllText(path));
+        file.Headers.ContentType = new MediaTypeHeaderValue("image/png");
+        form.Add(file, "MyImages", "logo.png");
+        string name = (await (await client.PostAsync("Product/UploadFile", form)).Content.ReadAsStringAsync()).Trim('"');
+        Assert.Matches("^[0-9a-f-]{36}\\.png$", name);
+        Assert.Equal("hello", await client.GetStringAsync("Upload/" + name));
+
+        var text = new MultipartFormDataContent { { new ByteArrayContent("hello"u8.ToArray()), "MyImages", "note.txt" } };
+        Assert.Equal("\"\"", await (await client.PostAsync("Product/UploadFile", text)).Content.ReadAsStringAsync());
 
         var empty = await client.PostAsync("Product/UploadFile", new MultipartFormDataContent { { new StringContent("x"), "other" } });
         Assert.Equal("\"\"", await empty.Content.ReadAsStringAsync());

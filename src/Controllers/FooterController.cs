@@ -33,7 +33,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -47,7 +47,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -61,7 +61,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }
@@ -75,7 +75,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
         }

@@ -51,7 +51,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
                 return null;
             }
 
@@ -65,7 +65,7 @@ namespace Shopping.Controllers
             try
             {
                 string jsonProdString = "";
-                if (Cache.Get("products") == null || Cache.Get("products") == "null")
+                if (!string.IsNullOrEmpty(SelectedItems) || Cache.Get("products") == null || Cache.Get("products") == "null")
                 {
                     string condition = "";
                     if (!string.IsNullOrEmpty(SelectedItems))
@@ -148,7 +148,8 @@ namespace Shopping.Controllers
                     var serializer = new JavaScriptSerializer { MaxJsonLength = int.MaxValue, RecursionLimit = 100 };
                     List<Product> prodList = bal.GetProducts(condition);
                     jsonProdString = serializer.Serialize(prodList);
-                    Cache.Set("products", prodList, 20);
+                    if (string.IsNullOrEmpty(SelectedItems))
+                        Cache.Set("products", prodList, 20);
 
                 }
                 else
@@ -161,7 +162,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
 
                 return null;
             }
@@ -191,12 +192,13 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
 
                 return null;
             }
         }
 
+        [NonAction]
         public bool UpdateProductQuantities(OrderSummary summary)
         {
             try
@@ -208,11 +210,14 @@ namespace Shopping.Controllers
                     {
                         if (summary != null && summary.Products != null && summary.Products.Count > 0)
                         {
-                            for (int i = 0; i < summary.Products.Count; i++)
+                            lock (Products)
                             {
-                                var product = Products.Where(x => x.ProductId == summary.Products[i].ProductID).FirstOrDefault();
-                                if (product != null)
-                                    product.StockAvailable = product.StockAvailable - summary.Products[i].Quantity.Value;
+                                for (int i = 0; i < summary.Products.Count; i++)
+                                {
+                                    var product = Products.Where(x => x.ProductId == summary.Products[i].ProductID).FirstOrDefault();
+                                    if (product != null)
+                                        product.StockAvailable = product.StockAvailable - summary.Products[i].Quantity.Value;
+                                }
                             }
                             Cache.Set("products", Products, 20);
                         }
@@ -263,7 +268,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
 
                 return null;
             }
@@ -306,7 +311,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
 
                 return null;
             }
@@ -327,6 +332,8 @@ namespace Shopping.Controllers
                     if (arrayTIMSSAccountIDs != null && arrayTIMSSAccountIDs.Length == 2)
                     {
                         Customer cus = new CustomerProvider().GetCustomerInfo(arrayTIMSSAccountIDs[0]);
+                        if (cus == null)
+                            return "";
 
                         if (cus != null && cus.RecordType == "C")
                         {
@@ -383,7 +390,7 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write(Convert.ToChar(10) + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + USDate + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
 
                 return null;
             }

@@ -77,6 +77,8 @@ namespace Shopping.Controllers
                         if (customeridentifystr != null && customeridentifystr.Length == 2)
                         {
                             Customer cinfo = new CustomerProvider().GetCustomerInfo(customeridentifystr[0]);
+                            if (cinfo == null)
+                                return;
                             if (cinfo.RecordType == "C")
                             {
                                 System.Web.HttpContext.Current.Session["token"] = null;
@@ -201,33 +203,12 @@ namespace Shopping.Controllers
                     Customer ms = System.Web.HttpContext.Current.Session["CustomerDetails"] != null ? (Customer)System.Web.HttpContext.Current.Session["CustomerDetails"] : null;
                     string ShoppingGuid = System.Web.HttpContext.Current.Session["ShoppingGUID"] != null ? System.Web.HttpContext.Current.Session["ShoppingGUID"].ToString() : "";
                     
-                    string shipviacode = string.Empty;
+                    string shipviacode = CartItems.FirstOrDefault().shipviacode;
 
-                    if (string.IsNullOrEmpty(CartItems.FirstOrDefault().shipviacode)) shipviacode = "UPS-G";
+                    if (string.IsNullOrEmpty(shipviacode)) shipviacode = "UPS-G";
 
                     foreach (CartItem item in CartItems)
                     {
-                        // Customer has login
-                        if (ms != null)
-                        {
-                            ShoppingCartOperationResult result = new OrderProvider().RemoveCartItems(ms.MasterCustomerId, item.ProductId);
-                            
-                            if (item.OriginalProductId > 0)
-                            {
-                                ShoppingCartOperationResult original = new OrderProvider().RemoveCartItems(ms.MasterCustomerId, item.OriginalProductId);
-                            }
-                        }
-                        // user is online, but not login
-                        else if (ShoppingGuid.Length > 0)
-                        {
-                            ShoppingCartOperationResult result = new OrderProvider().RemoveCartItems(ShoppingGuid, item.ProductId, true);
-                           
-                            if (item.OriginalProductId > 0)
-                            {
-                                ShoppingCartOperationResult original = new OrderProvider().RemoveCartItems(ShoppingGuid, item.OriginalProductId, true);
-                            }
-                        }
-
                         bal = new clsProductsBAL();
                         Product ProductInfo = bal.GetProducts(item.ProductId);
 
@@ -241,9 +222,9 @@ namespace Shopping.Controllers
                             if (ProductIsExists != null)
                             {
                                 int Quantity = item.From == "update" ? item.Quantity : item.Quantity + ProductIsExists.Quantity;
-                                if (ProductInfo.Inventoried && !ProductInfo.BackorderAvailable && Quantity >= ProductInfo.StockAvailable)
+                                if (ProductInfo.Inventoried && !ProductInfo.BackorderAvailable && Quantity > ProductInfo.StockAvailable)
                                 {
-                                    var QtyValue = "REMAINING_" + (ProductInfo.StockAvailable - item.Quantity);
+                                    var QtyValue = "REMAINING_" + (ProductInfo.StockAvailable - ProductIsExists.Quantity);
                                     return Json(QtyValue, JsonRequestBehavior.AllowGet);
                                 }
                                 else
@@ -271,6 +252,29 @@ namespace Shopping.Controllers
                                 addCart.ComposeFileUrl = item.ComposeID;
                                 cartItems.Add(addCart);
 
+                            }
+                        }
+                    }
+                    foreach (CartItem item in CartItems)
+                    {
+                        // Customer has login
+                        if (ms != null)
+                        {
+                            ShoppingCartOperationResult result = new OrderProvider().RemoveCartItems(ms.MasterCustomerId, item.ProductId);
+                            
+                            if (item.OriginalProductId > 0)
+                            {
+                                ShoppingCartOperationResult original = new OrderProvider().RemoveCartItems(ms.MasterCustomerId, item.OriginalProductId);
+                            }
+                        }
+                        // user is online, but not login
+                        else if (ShoppingGuid.Length > 0)
+                        {
+                            ShoppingCartOperationResult result = new OrderProvider().RemoveCartItems(ShoppingGuid, item.ProductId, true);
+                           
+                            if (item.OriginalProductId > 0)
+                            {
+                                ShoppingCartOperationResult original = new OrderProvider().RemoveCartItems(ShoppingGuid, item.OriginalProductId, true);
                             }
                         }
                     }
@@ -349,6 +353,8 @@ namespace Shopping.Controllers
         {
             try
             {
+                if (Session["CustomerDetails"] == null || ((Customer)Session["CustomerDetails"]).MasterCustomerId != CustomerID)
+                    return Json("SESSION_NULL", JsonRequestBehavior.AllowGet);
                 bal = new clsProductsBAL();
                 return Json(bal.SaveWishList(ProductId, CustomerID, From), JsonRequestBehavior.AllowGet);
             }
@@ -363,6 +369,8 @@ namespace Shopping.Controllers
         {
             try
             {
+                if (Session["CustomerDetails"] == null || ((Customer)Session["CustomerDetails"]).MasterCustomerId != CustomerID)
+                    return Json("SESSION_NULL", JsonRequestBehavior.AllowGet);
                 bal = new clsProductsBAL();
                 return Json(bal.GetWishListItems(CustomerID), JsonRequestBehavior.AllowGet);
             }
@@ -479,6 +487,8 @@ namespace Shopping.Controllers
         {
             try
             {
+                if (Session["CustomerDetails"] == null || ((Customer)Session["CustomerDetails"]).MasterCustomerId != masterid)
+                    return Json("SESSION_NULL", JsonRequestBehavior.AllowGet);
                 bal = new clsProductsBAL();
 
                 return Json(bal.GetFavouriteItems(masterid), JsonRequestBehavior.AllowGet);
@@ -662,7 +672,7 @@ namespace Shopping.Controllers
             if (HttpContext.Request.Files.AllKeys.Any())
             {
                 var pic = System.Web.HttpContext.Current.Request.Files["MyImages"];
-                if (pic.ContentLength > 0)
+                if (pic.ContentLength > 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }.Contains(Path.GetExtension(pic.FileName).ToLowerInvariant()))
                 {
                     var fileName1 = Path.GetFileName(pic.FileName);
                     var _ext = Path.GetExtension(pic.FileName);
@@ -678,7 +688,7 @@ namespace Shopping.Controllers
                 }
             }
 
-            return Json(Convert.ToString(filePath), JsonRequestBehavior.AllowGet);
+            return Json(fileName, JsonRequestBehavior.AllowGet);
         }
     }
 }

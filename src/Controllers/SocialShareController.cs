@@ -27,9 +27,8 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                AppLog.Write((Convert.ToChar(10) + Convert.ToChar(13)).ToString() + "Date :" + USDate + Convert.ToChar(10).ToString() + Convert.ToChar(13).ToString() + "Error : ", AppLog.LogMessageType.Error, ex, this.GetType());
-                // MVC treats a null result as an empty response.
-                return null;
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13).ToString() + "Date :" + USDate + Convert.ToChar(10).ToString() + Convert.ToChar(13).ToString() + "Error : ", AppLog.LogMessageType.Error, ex, this.GetType());
+                return HttpNotFound();
             }
         }
 

@@ -14,12 +14,12 @@ namespace Shopping.Models
         {
             List<Category> CList = new List<Category>();
             CList.Add(new Category() { ID = 1, Name = "Community Outreach" });
-            CList.Add(new Category() { ID = 1, Name = "Patient Education" });
-            CList.Add(new Category() { ID = 1, Name = "Practice Displays" });
-            CList.Add(new Category() { ID = 1, Name = "Study Materials" });
-            CList.Add(new Category() { ID = 1, Name = "Coding" });
-            CList.Add(new Category() { ID = 1, Name = "Practice Management" });
-            CList.Add(new Category() { ID = 1, Name = "Research & Information" });
+            CList.Add(new Category() { ID = 2, Name = "Patient Education" });
+            CList.Add(new Category() { ID = 3, Name = "Practice Displays" });
+            CList.Add(new Category() { ID = 4, Name = "Study Materials" });
+            CList.Add(new Category() { ID = 5, Name = "Coding" });
+            CList.Add(new Category() { ID = 6, Name = "Practice Management" });
+            CList.Add(new Category() { ID = 7, Name = "Research & Information" });
 
             return CList;
         }
