@@ -19,6 +19,8 @@ public class AccountTests
         Assert.Equal("Bob Jones", info.GetProperty("CustomerName").GetString());
         Assert.Equal("bob@example.org", info.GetProperty("Email").GetString());
         Assert.Equal("0", info.GetProperty("IsMember").GetString());
+        var afterLogoff = await Site.Visitor(followRedirects: false).GetAsync("Login/Index?ctl=logoff");
+        Assert.StartsWith("http://127.0.0.1:5055/sso/login?vi=", afterLogoff.Headers.Location.OriginalString);
     }
 
     [Theory]

@@ -77,7 +77,7 @@ public class OrderHistoryTests : IClassFixture<PlacedOrders>
         var invoice = await Client.Json($"Order/GetOrderInvoiceByOrNo?ordernumber={orders.Digital}&orderdate={DateTime.Now:yyyy-MM-dd}");
         Assert.Equal(2, invoice.GetProperty("Products").GetArrayLength());
         Assert.Equal(84m, invoice.GetProperty("SubTotal").GetDecimal());
-        Assert.Equal("FAIL", (await Client.Json("Order/GetOrderInvoiceByOrNo?ordernumber=1")).GetString());
+        Assert.Equal("NO_DETAILS_FOUND", (await Client.Json("Order/GetOrderInvoiceByOrNo?ordernumber=1")).GetString());
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using App.BAL;
 using App.BAL.Providers;
 using System;
 using System.Collections.Generic;
@@ -34,7 +35,10 @@ namespace Shopping.Controllers
             }
             catch (Exception ex)
             {
-                return null;
+                AppLog.Write(Convert.ToChar(10).ToString() + Convert.ToChar(13) + "Date :" + DateTime.Now + Convert.ToChar(10) + Convert.ToChar(13) + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
+                Session.Clear();
+                Session.Abandon();
+                return RedirectToAction("Index", "Home");
             }
         }
 
@@ -61,7 +65,7 @@ namespace Shopping.Controllers
             try
             {
                 string strBackURL = Request.Url.ToString();
-                string encodedBackURL = Server.UrlEncode(strBackURL.IndexOf("ctl=logoff") > -1 ? strBackURL.Remove(strBackURL.IndexOf("ctl=logoff"), 11) : strBackURL);
+                string encodedBackURL = Server.UrlEncode(strBackURL.IndexOf("ctl=logoff") > -1 ? strBackURL.Remove(strBackURL.IndexOf("ctl=logoff"), 10) : strBackURL);
                 string ssoLoginURL = System.Configuration.ConfigurationManager.AppSettings["SSOLoginURL"].ToString();
                 string ssomobileloginurl = new CustomerProvider().GetSSORedirectURL(ssoLoginURL, encodedBackURL, VendorPassword, VendorBlock, VendorIdentifier, VendorUserName);
                 if (!string.IsNullOrEmpty(ssomobileloginurl))

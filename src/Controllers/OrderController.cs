@@ -147,7 +147,7 @@ namespace Shopping.Controllers
                 Addresses Addresses = new Addresses() { AddressList = new List<Address>() };
                 //Get Addresses from Session
                 Customer customer = (Customer)System.Web.HttpContext.Current.Session["CustomerDetails"];
-                var mId = customer.MasterCustomerId;
+                var mId = customer?.MasterCustomerId;
                 if (Session["CustomerAddresses"] != null)
                     Addresses = (Addresses)Session["CustomerAddresses"];
                 Address addressResult = Addresses.AddressList.Where(x => x.CustomerAddressId == Convert.ToInt64(addId)).FirstOrDefault();
@@ -325,7 +325,7 @@ namespace Shopping.Controllers
                         var pIssues = Session["vIssues"] as List<ValidationIssue>;
                         if (pIssues.Count > 0 && resobj.Count > 0)
                         {
-                            for (int i = 0; i < pIssues.Count; i++)
+                            for (int i = 0; i < pIssues.Count && i < resobj.Count; i++)
                             {
                                 resobj[i].Key = pIssues[i].Key;
                             }
@@ -660,7 +660,7 @@ namespace Shopping.Controllers
                         {
                             foreach (var p in order.Products)
                             {
-                                var prod = productDetails.Where(x => x.ProductId == p.ProductID).FirstOrDefault();
+                                var prod = productDetails?.Where(x => x.ProductId == p.ProductID).FirstOrDefault();
                                 if (prod != null)
                                 {
                                     p.ProductImage = prod.ProductImage;
@@ -921,7 +921,7 @@ namespace Shopping.Controllers
                             }
                         }
                         var data = order;
-                        if (data.Products.Count > 0)
+                        if (data != null && data.Products.Count > 0)
                         {
                             return Json(data, JsonRequestBehavior.AllowGet);
                         }
@@ -993,9 +993,9 @@ namespace Shopping.Controllers
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                AppLog.Write(Convert.ToChar(10) + "" + Convert.ToChar(13) + "" + "Date :" + USDate + "" + Convert.ToChar(10) + "" + Convert.ToChar(13) + "" + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
             }
             return Json("Failed to get file!", JsonRequestBehavior.AllowGet);
         }
@@ -1025,9 +1025,9 @@ namespace Shopping.Controllers
                 return Json("NO_DETAILS_FOUND", JsonRequestBehavior.AllowGet);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                AppLog.Write(Convert.ToChar(10) + "" + Convert.ToChar(13) + "" + "Date :" + USDate + "" + Convert.ToChar(10) + "" + Convert.ToChar(13) + "" + "Error : ", AppLog.LogMessageType.Error, ex, GetType());
             }
             return Json("Failed to get file!", JsonRequestBehavior.AllowGet);
         }
