@@ -408,7 +408,7 @@ namespace Shopping.Controllers
                     total = total + tax + shipping;
                     if (total > 0)
                     {
-                        SaveCreditcardInput cardInput = new SaveCreditcardInput();
+                        SaveCreditcardInput cardInput = null;
                         if (obj.CreditCardInfo != null)
                             cardInput = JsonConvert.DeserializeObject<SaveCreditcardInput>(obj.CreditCardInfo);
                         else
@@ -419,6 +419,7 @@ namespace Shopping.Controllers
                             var SelectdCreditCardDetails = iscreditcardinwebsite.Where(x => x.PartialCardNumber.Substring(x.PartialCardNumber.Length - 4) == obj.CcId).ToList().FirstOrDefault();
                             if (SelectdCreditCardDetails != null)
                             {
+                                cardInput = new SaveCreditcardInput();
                                 cardInput.CreditCardNumber = SelectdCreditCardDetails.PartialCardNumber;
                                 cardInput.CreditCardType = SelectdCreditCardDetails.CreditCardType;
                                 cardInput.NameOnCard = SelectdCreditCardDetails.NameOnCard;
@@ -849,6 +850,8 @@ namespace Shopping.Controllers
                                         successCount++;
                                 }
                             }
+                            else
+                                continue;
                             if (notFoundProductsCount > 0 && notFoundProductsCount == order.Products.Count())
                                 json = Json("NO_PRODUCTS_FOUND", JsonRequestBehavior.AllowGet);
                             else if (notFoundProductsCount != order.Products.Count())

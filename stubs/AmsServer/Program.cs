@@ -158,6 +158,8 @@ app.MapPost("/data/orders", (OrderInput input) => Locked(() =>
 {
     if (input.Products == null || input.Products.Count == 0)
         return Results.BadRequest("The order has no lines.");
+    if (input.Payment != null && string.IsNullOrEmpty(input.Payment.CreditCardNumber))
+        return Results.BadRequest("The order's payment has no card.");
     string owner = input.BillMasterCustomerID;
     var order = new OrderSummary
     {
