@@ -383,9 +383,9 @@ namespace Shopping.Controllers
                 }
                 else
                 {
-                	object a = new OrderProvider().GetFeaturedProduct();
-                    Session["FeatureProducts"] = a;
-                    return Json(a, JsonRequestBehavior.AllowGet);
+                    object featureProducts = new OrderProvider().GetFeaturedProduct();
+                    Session["FeatureProducts"] = featureProducts;
+                    return Json(featureProducts, JsonRequestBehavior.AllowGet);
                 }
             }
             catch (Exception ex)

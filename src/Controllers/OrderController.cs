@@ -785,7 +785,7 @@ namespace Shopping.Controllers
             try
             {
                 JsonResult json = null;
-                int discontinuedCount = 0, successCount = 0, sotckLowCount = 0, membersonlyCount = 0, notFoundProductsCount = 0;
+                int discontinuedCount = 0, successCount = 0, stockLowCount = 0, membersonlyCount = 0, notFoundProductsCount = 0;
                 Customer customer = (Customer)System.Web.HttpContext.Current.Session["CustomerDetails"];
                 if (customer != null)
                 {
@@ -812,7 +812,7 @@ namespace Shopping.Controllers
                                     var from = "add";
                                     var shipviacode = "UPS-G";
                                     var prod = productDetails.Where(x => x.ProductId == p.ProductID).FirstOrDefault();
-                                    bool PRODOK = false;
+                                    bool skipProduct = false;
                                     if (prod != null)
                                     {
                                         // Check for discontinued, membersonly and stocklow
@@ -820,21 +820,21 @@ namespace Shopping.Controllers
                                         {
                                             if (prod.IsMemberOnly && !customer.IsMember)
                                             {
-                                                PRODOK = true;
+                                                skipProduct = true;
                                                 membersonlyCount++;
                                             }
                                             else if (prod.StockAvailable < p.Quantity)
                                             {
-                                                PRODOK = true;
-                                                sotckLowCount++;
+                                                skipProduct = true;
+                                                stockLowCount++;
                                             }
                                         }
                                         else
                                         {
-                                            PRODOK = true;
+                                            skipProduct = true;
                                             discontinuedCount++;
                                         }
-                                        if (!PRODOK)
+                                        if (!skipProduct)
                                         {
                                             cartItems.Add(new CartItem() { ProductId = productid, ComposeID = "", From = from, Quantity = productquantity, shipviacode = shipviacode, StrCustomOrStandard = "" });
                                         }
@@ -860,9 +860,9 @@ namespace Shopping.Controllers
                                     json = Json("All_PRODUCTS_DISCONTINUED", JsonRequestBehavior.AllowGet);
                                 else if (discontinuedCount > 0 && discontinuedCount != order.Products.Count())
                                     json = Json("SOME_PRODUCTS_DISCONTINUED", JsonRequestBehavior.AllowGet);
-                                else if (discontinuedCount == 0 && sotckLowCount > 0 && sotckLowCount == order.Products.Count())
+                                else if (discontinuedCount == 0 && stockLowCount > 0 && stockLowCount == order.Products.Count())
                                     json = Json("ALL_PRODUCTS_STOCK_LOW", JsonRequestBehavior.AllowGet);
-                                else if (discontinuedCount == 0 && sotckLowCount > 0)
+                                else if (discontinuedCount == 0 && stockLowCount > 0)
                                     json = Json("SOME_PRODUCTS_STOCK_LOW", JsonRequestBehavior.AllowGet);
                                 else if (discontinuedCount == 0 && membersonlyCount > 0 && membersonlyCount == order.Products.Count())
                                     json = Json("ALL_PRODUCTS_MEMBER_ONLY", JsonRequestBehavior.AllowGet);
@@ -876,7 +876,7 @@ namespace Shopping.Controllers
 
                             if (notFoundProductsCount > 0 && successCount == 0)
                             {
-                                if (discontinuedCount > 0 || sotckLowCount > 0 || membersonlyCount > 0)
+                                if (discontinuedCount > 0 || stockLowCount > 0 || membersonlyCount > 0)
                                     json = Json("NO_PRODUCTS_ADDED", JsonRequestBehavior.AllowGet);
                             }
                         }

@@ -560,14 +560,14 @@ namespace Shopping.Controllers
         {
             try
             {
-                var casual = new Identity();
+                var identity = new Identity();
                 if (Session["CustomerDetails"] != null)
                 {
-                    casual = (Identity)Session["CustomerDetails"];
+                    identity = (Identity)Session["CustomerDetails"];
                 }
                 long ProductId = 2830599;
                 var _productProvider = new ProductProvider();
-                return Json(_productProvider.FlagReview(casual, ProductId), JsonRequestBehavior.AllowGet);
+                return Json(_productProvider.FlagReview(identity, ProductId), JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)
             {

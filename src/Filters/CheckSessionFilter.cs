@@ -7,16 +7,16 @@ namespace Shopping.Filters
     {
         public override void OnActionExecuting(ActionExecutingContext filterContext)
         {
-            bool blnSessionExist = true;
+            bool blnTokenKeyMissing = true;
             var values = HttpContext.Current.Session.Keys;
             foreach (var key in values)
             {
                 if (key.ToString() == "token")
                 {
-                    blnSessionExist = false;
+                    blnTokenKeyMissing = false;
                 }
             }
-            if (!blnSessionExist)
+            if (!blnTokenKeyMissing)
             {
                 if (HttpContext.Current.Session["token"] == null)
                 {
