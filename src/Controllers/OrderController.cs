@@ -9,7 +9,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 
-using System.Web.Script.Serialization;
 using static Shopping.Controllers.ProductController;
 
 namespace Shopping.Controllers
@@ -401,7 +400,7 @@ namespace Shopping.Controllers
                             Quantity = (short)currentProduct.Quantity,
                             AllowBackOrder = currentProduct.product.BackorderAvailable
                         });
-                        total = total + ((float)(memberprice) * currentProduct.Quantity);
+                        total = total + (memberprice * currentProduct.Quantity);
                     }
                     float tax = Convert.ToSingle(obj.TotalTax);
                     float shipping = Convert.ToSingle(obj.TotalShipping);
@@ -459,7 +458,7 @@ namespace Shopping.Controllers
                     if (addOrderObj != null)
                     {
                         HomeController hc = new HomeController();
-                        hc.UpdateProductQuantities(addOrderObj as OrderSummary);
+                        hc.UpdateProductQuantities(addOrderObj);
                     }
                     //Now clear the recent Ordersession value, so that recent order details will be pulled from server and will show correct message
                     System.Web.HttpContext.Current.Session["OrderHistory"] = null;
@@ -650,9 +649,6 @@ namespace Shopping.Controllers
                     var customerId = customer.MasterCustomerId;
                     new HomeController().GetProducts(null);
                     var Products = new HomeController().Cache.Get("products");
-                    JavaScriptSerializer jss = new JavaScriptSerializer();
-                    jss.MaxJsonLength = Int32.MaxValue;
-                    jss.RecursionLimit = 100;
                     List<Product> productDetails = Products as List<Product>;
                     var orders = new OrderProvider().GetOrderHistroy(customerId, pageno, pagesize);
                     foreach (var order in orders)
@@ -700,9 +696,6 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        JavaScriptSerializer jss = new JavaScriptSerializer();
-                        jss.MaxJsonLength = Int32.MaxValue;
-                        jss.RecursionLimit = 100;
                         List<Product> productDetails = Products as List<Product>;
                         var orders = new OrderProvider().GetSearchedOrderHistroy(searchWord, searchType, customerId, pageno, pagesize);
                         foreach (var order in orders)
@@ -746,9 +739,6 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        JavaScriptSerializer jss = new JavaScriptSerializer();
-                        jss.MaxJsonLength = Int32.MaxValue;
-                        jss.RecursionLimit = 100;
                         List<Product> productDetails = Products as List<Product>;
                         var orders = new OrderProvider().GetSearchedOrderHistroyByDates(startDate, endDate, customerId, pageno, pagesize);
                         foreach (var order in orders)
@@ -794,9 +784,6 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        JavaScriptSerializer jss = new JavaScriptSerializer();
-                        jss.MaxJsonLength = Int32.MaxValue;
-                        jss.RecursionLimit = 100;
                         List<Product> productDetails = Products as List<Product>;
                         var orders = new OrderProvider().GetOrderReOrder(ordernumber, "OrderNo", customerId, pageno, pagesize);
 
@@ -906,9 +893,6 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        JavaScriptSerializer jss = new JavaScriptSerializer();
-                        jss.MaxJsonLength = Int32.MaxValue;
-                        jss.RecursionLimit = 100;
                         List<Product> productDetails = Products as List<Product>;
                         var order = new OrderProvider().GetOrderSummary(ordernumber, orderdate, customerId);
                         if (order != null)
@@ -923,10 +907,9 @@ namespace Shopping.Controllers
                                 }
                             }
                         }
-                        var data = order;
-                        if (data != null && data.Products.Count > 0)
+                        if (order != null && order.Products.Count > 0)
                         {
-                            return Json(data, JsonRequestBehavior.AllowGet);
+                            return Json(order, JsonRequestBehavior.AllowGet);
                         }
                     }
                 }
@@ -953,9 +936,6 @@ namespace Shopping.Controllers
                     var Products = new HomeController().Cache.Get("products");
                     if (Products != null)
                     {
-                        JavaScriptSerializer jss = new JavaScriptSerializer();
-                        jss.MaxJsonLength = Int32.MaxValue;
-                        jss.RecursionLimit = 100;
                         List<Product> productDetails = Products as List<Product>;
                         var orderedECDFiles = new OrderProvider().GetOrderedECDFileLinks(customerId);
                         if (orderedECDFiles != null)

@@ -260,21 +260,21 @@ namespace Shopping.Controllers
                         // Customer has login
                         if (ms != null)
                         {
-                            ShoppingCartOperationResult result = new OrderProvider().RemoveCartItems(ms.MasterCustomerId, item.ProductId);
+                            new OrderProvider().RemoveCartItems(ms.MasterCustomerId, item.ProductId);
                             
                             if (item.OriginalProductId > 0)
                             {
-                                ShoppingCartOperationResult original = new OrderProvider().RemoveCartItems(ms.MasterCustomerId, item.OriginalProductId);
+                                new OrderProvider().RemoveCartItems(ms.MasterCustomerId, item.OriginalProductId);
                             }
                         }
                         // user is online, but not login
                         else if (ShoppingGuid.Length > 0)
                         {
-                            ShoppingCartOperationResult result = new OrderProvider().RemoveCartItems(ShoppingGuid, item.ProductId, true);
+                            new OrderProvider().RemoveCartItems(ShoppingGuid, item.ProductId, true);
                            
                             if (item.OriginalProductId > 0)
                             {
-                                ShoppingCartOperationResult original = new OrderProvider().RemoveCartItems(ShoppingGuid, item.OriginalProductId, true);
+                                new OrderProvider().RemoveCartItems(ShoppingGuid, item.OriginalProductId, true);
                             }
                         }
                     }
@@ -320,7 +320,6 @@ namespace Shopping.Controllers
         public JsonResult GetCartDetails()
         {
             List<Cart> list;
-            Customer ss = (System.Web.HttpContext.Current.Session["CustomerDetails"]) as Customer;
             var cartObject = new OrderProvider();
             list = cartObject.GetShoppingCart();
             Session["cart"] = list;
@@ -674,7 +673,6 @@ namespace Shopping.Controllers
                 var pic = System.Web.HttpContext.Current.Request.Files["MyImages"];
                 if (pic.ContentLength > 0 && new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }.Contains(Path.GetExtension(pic.FileName).ToLowerInvariant()))
                 {
-                    var fileName1 = Path.GetFileName(pic.FileName);
                     var _ext = Path.GetExtension(pic.FileName);
 
                     fileName = Guid.NewGuid().ToString();

@@ -97,9 +97,8 @@ namespace Shopping.Controllers
             {
                 // A null value is ignored; otherwise the contents are replaced.
                 if (value == null) return;
-                Location[] locs = (Location[])value;
                 map.Clear();
-                foreach (Location loc in locs)
+                foreach (Location loc in value)
                     map.Add(loc);
             }
         }

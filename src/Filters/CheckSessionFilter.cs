@@ -20,7 +20,6 @@ namespace Shopping.Filters
             {
                 if (HttpContext.Current.Session["token"] == null)
                 {
-                    var controller = (Shopping.Controllers.HomeController)filterContext.Controller;
                     HttpContext.Current.Session["Msg"] = "Your session has been expired.Please login again.";
                 }
             }
